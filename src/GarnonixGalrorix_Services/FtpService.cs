@@ -1,0 +1,7 @@
+using GarnonixGalrorix_Services.Interfaces;
+
+namespace GarnonixGalrorix_Services;
+
+public class FtpService : IFtpService
+{
+}
