@@ -44,6 +44,8 @@ public class AppFixture : WebApplicationFactory<Program>
         return query(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
     }
 
+    public GarnonixGalrorix_Models.Entities.Order Order(int n) => Query(db => db.Orders.Single(o => o.OrderId == Id(n)));
+
     /// <summary>Signs in through the Login form; Page is the page the sign-in ended on.</summary>
     public async Task<Browser> SignInAsync(string email = "admin@velvatro.local", string password = "Admin@123")
     {

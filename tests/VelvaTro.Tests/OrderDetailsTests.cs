@@ -49,7 +49,7 @@ public class OrderDetailsTests(AppFixture app)
             new { orderId = Id(1002), items = new[] { new { productId = Id(13), quantity } } });
 
         Assert.True((await JsonAsync(await Update(30))).GetProperty("success").GetBoolean());
-        var order = app.Query(db => db.Orders.Single(o => o.OrderId == Id(1002)));
+        var order = app.Order(1002);
         Assert.Equal((360m, 360m), (order.TotalAmount, order.PendingAmount));
         Assert.Contains("\"Quantity\":30,", order.CartDetails);
         Assert.Contains("\"BatchNo\":\"B303\"", order.CartDetails);
@@ -79,7 +79,7 @@ public class OrderDetailsTests(AppFixture app)
         var page = await browser.UploadAsync("/Orders/ImportPayments", "file", "payments.csv", "text/csv", Encoding.UTF8.GetBytes(csv));
 
         Assert.Contains("1 payment(s) imported, 1 row(s) skipped", page);
-        var order = app.Query(db => db.Orders.Single(o => o.OrderId == Id(1006)));
+        var order = app.Order(1006);
         Assert.Equal(("PAY-T1", new DateTime(2026, 12, 1)), (order.PaymentId, order.PaymentDate!.Value.Date));
     }
 
@@ -91,7 +91,7 @@ public class OrderDetailsTests(AppFixture app)
 
         Assert.Contains("Only CSV or text files are allowed.", await browser.UploadAsync("/Orders/ImportDeliveries", "file", "deliveries.pdf", "application/pdf", csv));
         Assert.Contains("1 delivery(s) imported, 0 row(s) skipped", await browser.UploadAsync("/Orders/ImportDeliveries", "file", "deliveries.csv", "text/csv", csv));
-        var order = app.Query(db => db.Orders.Single(o => o.OrderId == Id(1002)));
+        var order = app.Order(1002);
         Assert.Equal(("LR-555", "Delivered"), (order.LRNumber, order.OrderStatus));
     }
 

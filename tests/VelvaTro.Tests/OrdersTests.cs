@@ -6,8 +6,6 @@ namespace VelvaTro.Tests;
 [Collection("app")]
 public class OrdersTests(AppFixture app)
 {
-    private GarnonixGalrorix_Models.Entities.Order Order(int n) => app.Query(db => db.Orders.Single(o => o.OrderId == Id(n)));
-
     [Fact]
     public async Task ListFiltersSearchesSortsAndPages()
     {
@@ -41,7 +39,8 @@ public class OrdersTests(AppFixture app)
         var browser = await app.SignInAsync();
 
         Assert.Contains("Order ORD-1004 approved successfully", await browser.PostAsync("/Orders/ApproveOrder", ("orderId", Id(1004).ToString())));
-        Assert.Equal(("Approved", Id(1)), (Order(1004).ApprovalStatus, Order(1004).ApprovedBy));
+        var approved = app.Order(1004);
+        Assert.Equal(("Approved", Id(1)), (approved.ApprovalStatus, approved.ApprovedBy));
         Assert.Contains("Order ORD-1004 is already approved", await browser.PostAsync("/Orders/ApproveOrder", ("orderId", Id(1004).ToString())));
     }
 
@@ -52,8 +51,8 @@ public class OrdersTests(AppFixture app)
         Assert.Contains("1 order(s) have been pending approval for more than 2 days", await browser.Client.GetStringAsync("/Orders"));
 
         Assert.Contains("Successfully approved 1 pending orders older than 2 days.", await browser.PostAsync("/Orders/ApproveOldPendingOrders"));
-        Assert.Equal("Approved", Order(1003).ApprovalStatus);
-        Assert.Equal("Pending", Order(1007).ApprovalStatus);
+        Assert.Equal("Approved", app.Order(1003).ApprovalStatus);
+        Assert.Equal("Pending", app.Order(1007).ApprovalStatus);
     }
 
     [Fact]
@@ -62,9 +61,10 @@ public class OrdersTests(AppFixture app)
         var browser = await app.SignInAsync();
 
         Assert.Contains("Rejection reason is required", await browser.PostAsync("/Orders/RejectOrder", ("orderId", Id(1005).ToString()), ("rejectionReason", "")));
-        Assert.Equal("Pending", Order(1005).ApprovalStatus);
+        Assert.Equal("Pending", app.Order(1005).ApprovalStatus);
         await browser.PostAsync("/Orders/RejectOrder", ("orderId", Id(1005).ToString()), ("rejectionReason", "Credit limit exceeded"));
-        Assert.Equal(("Rejected", "Credit limit exceeded"), (Order(1005).ApprovalStatus, Order(1005).RejectionReason));
+        var rejected = app.Order(1005);
+        Assert.Equal(("Rejected", "Credit limit exceeded"), (rejected.ApprovalStatus, rejected.RejectionReason));
     }
 
     [Fact]
@@ -74,7 +74,7 @@ public class OrdersTests(AppFixture app)
 
         await browser.PostAsync("/Orders/MarkAsPaid", ("orderId", Id(1006).ToString()));
 
-        var order = Order(1006);
+        var order = app.Order(1006);
         Assert.Equal(("Completed", 0m, order.TotalAmount), (order.PaymentStatus, order.PendingAmount, order.PaidAmount));
     }
 
@@ -84,8 +84,8 @@ public class OrdersTests(AppFixture app)
         var browser = await app.SignInAsync();
 
         await browser.PostAsync("/Orders/UpdateStatus", ("orderId", Id(1002).ToString()), ("orderStatus", "Dispatched"));
-        Assert.Equal("Dispatched", Order(1002).OrderStatus);
+        Assert.Equal("Dispatched", app.Order(1002).OrderStatus);
         Assert.Contains("Invalid order status", await browser.PostAsync("/Orders/UpdateStatus", ("orderId", Id(1002).ToString()), ("orderStatus", "Lost")));
-        Assert.Equal("Dispatched", Order(1002).OrderStatus);
+        Assert.Equal("Dispatched", app.Order(1002).OrderStatus);
     }
 }
