@@ -564,9 +564,9 @@ public class OrdersController : Controller
                     }
 
                     // Fields are separated by "|". Only division code and product name pass
-                    // through EscapeRefField, so a "|" in any other value would shift the columns
+                    // through EscapeCsvField, so a "|" in any other value would shift the columns
                     // that follow it.
-                    csv.AppendLine($"{order?.OrderNumber}|{EscapeRefField(divisionCode)}|{order?.User?.CustomerCode}|{formattedUserId}|{order?.User?.CfaCode}|{productCode}|{EscapeRefField(productName ?? "")}|{quantity}|{price}|{batchNo}|{tmInventory}");
+                    csv.AppendLine($"{order?.OrderNumber}|{EscapeCsvField(divisionCode)}|{order?.User?.CustomerCode}|{formattedUserId}|{order?.User?.CfaCode}|{productCode}|{EscapeCsvField(productName ?? "")}|{quantity}|{price}|{batchNo}|{tmInventory}");
                 }
             }
         }
@@ -574,7 +574,7 @@ public class OrdersController : Controller
         return csv.ToString();
     }
 
-    private string EscapeRefField(string field)
+    private string EscapeCsvField(string field)
     {
         if (string.IsNullOrEmpty(field)) return "";
         // Pipes become hyphens, line feeds become spaces, and carriage returns are dropped, so
