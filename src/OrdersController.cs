@@ -755,14 +755,13 @@ public class OrdersController : Controller
 
             // Normalise path and build the full physical path
             var relativePath = filePath.TrimStart('/');
-            var apiRoot = _apiWwwRootPath;
             // GetFullPath collapses ".." segments before the prefix check below.
             // "uploads/../../secret.txt" therefore resolves to a path outside the root and is
             // rejected.
-            var fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(apiRoot, relativePath));
+            var fullPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(_apiWwwRootPath, relativePath));
 
             // Safety: ensure the resolved path is inside the allowed wwwroot directory
-            var rootPrefix = System.IO.Path.GetFullPath(apiRoot);
+            var rootPrefix = System.IO.Path.GetFullPath(_apiWwwRootPath);
             // Without the trailing separator, a root of "/srv/api/wwwroot" would also accept
             // "/srv/api/wwwroot2/x.pdf", because that string starts with "/srv/api/wwwroot". With
             // "/srv/api/wwwroot/" as the prefix, only paths inside the folder match.
